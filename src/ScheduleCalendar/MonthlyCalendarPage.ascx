@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<wx:MonthlyCalendar ID="MonthlyCalendar" runat="server" />

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<asp:Panel ID="weekCalendar" runat="server" />
