@@ -38,8 +38,8 @@ namespace Welririx.Common
 		}
 
 		/// <summary>Preferences by user and applet: each value's type and text.</summary>
-		public Dictionary<string, Dictionary<string, KeyValuePair<Type, string>>> Preferences =
-			new Dictionary<string, Dictionary<string, KeyValuePair<Type, string>>>();
+		public Dictionary<string, Dictionary<string, KeyValuePair<Type, string>>> Preferences { get; }
+			= new Dictionary<string, Dictionary<string, KeyValuePair<Type, string>>>();
 
 		public bool ExchangeEnabled
 		{
