@@ -326,7 +326,12 @@ namespace Welririx.UI.Web
 
 		public Result CloseView()
 		{
-			Session.Sent.Add("view closed: " + GetType().FullName);
+			return Close("view closed: ");
+		}
+
+		private Result Close(string sNotice)
+		{
+			Session.Sent.Add(sNotice + GetType().FullName);
 			Session.Views.Remove(this);
 			CleanUpStateSettings();
 			return Result.Success;
@@ -342,10 +347,7 @@ namespace Welririx.UI.Web
 		/// <summary>Closes this modal window without the callback.</summary>
 		public Result DefaultCancelRule()
 		{
-			Session.Sent.Add("window closed: " + GetType().FullName);
-			Session.Views.Remove(this);
-			CleanUpStateSettings();
-			return Result.Success;
+			return Close("window closed: ");
 		}
 
 		/// <summary>Opens this applet's page in a modal window.</summary>

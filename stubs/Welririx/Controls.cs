@@ -16,6 +16,7 @@ using Welririx.Core.Calendar;
 using Welririx.Core.Client;
 using Welririx.UI.Base;
 using Welririx.UI.Web;
+using Welririx.Utilities;
 
 namespace Welririx.UI.Base
 {
@@ -478,9 +479,9 @@ namespace Welririx.UI.Web.Controls
 			get
 			{
 				Func<SummaryCalendarItem, string> oQuote = oItem => string.Format("{{day:{0},text:{1}}}",
-					Welririx.Utilities.JSUtils.Quote(oItem.Day.ToString("yyyy-MM-dd")), Welririx.Utilities.JSUtils.Quote(oItem.Text));
+					JSUtils.Quote(oItem.Day.ToString("yyyy-MM-dd")), JSUtils.Quote(oItem.Text));
 				return string.Format("{{begin:{0},end:{1},clearAllFirst:{2},items:[{3}],holidays:[{4}]}}",
-					Welririx.Utilities.JSUtils.Quote(Items.BeginRange.ToString("yyyy-MM-dd")), Welririx.Utilities.JSUtils.Quote(Items.EndRange.ToString("yyyy-MM-dd")),
+					JSUtils.Quote(Items.BeginRange.ToString("yyyy-MM-dd")), JSUtils.Quote(Items.EndRange.ToString("yyyy-MM-dd")),
 					ClearAllFirst.ToString().ToLower(), string.Join(",", Items.Items.Select(oQuote)), string.Join(",", Items.Holidays.Select(oQuote)));
 			}
 		}
@@ -499,7 +500,7 @@ namespace Welririx.UI.Web.Controls
 
 		public override string Script
 		{
-			get { return Welririx.Utilities.JSUtils.Quote(m_sTabId); }
+			get { return JSUtils.Quote(m_sTabId); }
 		}
 	}
 }
