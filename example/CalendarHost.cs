@@ -194,18 +194,9 @@ namespace CalendarHost
 				return Result.Success;
 			}
 			Console.WriteLine("title: " + oView.Page.HeaderTitle);
-			Stack<Control> oPending = new Stack<Control>(new[] { oView.Page });
-			while (oPending.Count > 0)
+			foreach (Control oControl in VisualApplet.AllControls(oView.Page).Where(oFound => oFound.ID != null && !(oFound is UserControl)))
 			{
-				Control oControl = oPending.Pop();
-				if (oControl.ID != null && !(oControl is UserControl))
-				{
-					Console.WriteLine(Describe(oControl));
-				}
-				foreach (Control oChild in oControl.Controls.Cast<Control>().Reverse())
-				{
-					oPending.Push(oChild);
-				}
+				Console.WriteLine(Describe(oControl));
 			}
 			return Result.Success;
 		}

@@ -174,7 +174,7 @@ namespace Welririx.UI.Web
 		/// <summary>Creates an applet by its full class name for the session's user.</summary>
 		public static Result Create(string sMoniker, AppletSession oSession, out VisualApplet oApplet)
 		{
-			Type oType = AppDomain.CurrentDomain.GetAssemblies().Select(oAssembly => oAssembly.GetType(sMoniker)).FirstOrDefault(oFound => oFound != null);
+			Type oType = FindType(sMoniker);
 			oApplet = oType == null ? null : Activator.CreateInstance(oType) as VisualApplet;
 			if (oApplet == null)
 			{
@@ -183,6 +183,12 @@ namespace Welririx.UI.Web
 			oApplet.Session = oSession;
 			oApplet.VContext = new ViewContext();
 			return Result.Success;
+		}
+
+		/// <summary>A class of the loaded assemblies by its full name, or null.</summary>
+		public static Type FindType(string sName)
+		{
+			return AppDomain.CurrentDomain.GetAssemblies().Select(oAssembly => oAssembly.GetType(sName)).FirstOrDefault(oFound => oFound != null);
 		}
 
 		protected virtual string PageUrl
@@ -235,8 +241,8 @@ namespace Welririx.UI.Web
 			m_oState.Remove(sKey);
 		}
 
-		/// <summary>The page's controls, the view's and those added by code, with their decorated IDs.</summary>
-		private IEnumerable<Control> AllControls(Control oParent)
+		/// <summary>The controls below the parent, each before its own children: the view's and those added by code.</summary>
+		public static IEnumerable<Control> AllControls(Control oParent)
 		{
 			foreach (Control oChild in oParent.Controls)
 			{

@@ -61,7 +61,7 @@ namespace Welririx.UI.Controls
 			Match oDirective = Regex.Match(sText, "<%@\\s*(Page|Control)(.*?)%>", RegexOptions.Singleline);
 			Match oInherits = Regex.Match(oDirective.Groups[2].Value, "Inherits=\"([^\"]+)\"");
 			Type oType = oInherits.Success
-				? AppDomain.CurrentDomain.GetAssemblies().Select(oAssembly => oAssembly.GetType(oInherits.Groups[1].Value)).First(oFound => oFound != null)
+				? VisualApplet.FindType(oInherits.Groups[1].Value)
 				: oDirective.Groups[1].Value == "Page" ? typeof(Welririx.UI.Web.Controls.Page) : typeof(UserControl);
 			Control oRoot = (Control)Activator.CreateInstance(oType);
 			oRoot.ID = oRoot is UserControl ? Path.GetFileNameWithoutExtension(sPath) : null;
