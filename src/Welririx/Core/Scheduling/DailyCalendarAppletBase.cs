@@ -365,9 +365,8 @@ namespace Welririx.Core.Scheduling
         /// </summary>
         protected Result UpdateDailyGridInternal(DateTime dtSelected, string[] oEmployeeIds, GridState oGridState)
         {
-            // Throws if the unassigned preference was never set, because casting a null bool? to
-            // bool fails.
-            return UpdateDailyGridInternal(dtSelected, oEmployeeIds, oGridState, (bool)ShowUnassignedWork);
+            // An unassigned preference that was never set counts as false.
+            return UpdateDailyGridInternal(dtSelected, oEmployeeIds, oGridState, ShowUnassignedWork ?? false);
         }
 
         /// <summary>
@@ -389,7 +388,7 @@ namespace Welririx.Core.Scheduling
 
             DetailCalendarItemCollection itemsdetail = new DetailCalendarItemCollection(bdate, edate);
 
-            result = PopulateDetail(itemsdetail, oEmployeeIds, showUnassigned);
+            Result oPopulateResult = PopulateDetail(itemsdetail, oEmployeeIds, showUnassigned);
 
 
             DataTable data = new DataTable();
@@ -403,8 +402,6 @@ namespace Welririx.Core.Scheduling
             data.Columns.Add(new DataColumn("colDescription", typeof(string)));
             data.Columns.Add(new DataColumn("colPriority", typeof(string)));
             data.Columns.Add(new DataColumn("colUniqueKey", typeof(int)));
-            // This overwrites the result from PopulateDetail, so a module failure reported there
-            // is lost when name lookup succeeds.
             result = itemsdetail.SetEmployeeNames(CurrentUser);
             if (result.IsSuccess)
             {
@@ -422,8 +419,8 @@ namespace Welririx.Core.Scheduling
             }
 
             // Data is added to the grid even when naming failed; in that case the table has
-            // columns but no rows.
-            result += oGridState.AddData(data);
+            // columns but no rows. A module failure from PopulateDetail is kept in the result.
+            result = oPopulateResult + result + oGridState.AddData(data);
 
             return result;
         }

@@ -411,7 +411,7 @@ namespace Welririx.Core.Scheduling
 				}
 
 				// ColorTranslator.FromHtml throws on text it cannot read, unlike the TryParse
-				// fields above. Going through the setters also marks the new object as changed.
+				// fields above. The setters' changed flag is reset below, as nothing changed yet.
 				if ( iListSize > 4 )
 				{
 					DynamicColor = System.Drawing.ColorTranslator.FromHtml( oPrefs[ 4 ] );
@@ -431,6 +431,7 @@ namespace Welririx.Core.Scheduling
 					this.VacationLeaveType = oPrefs[ 7 ];
 				}
 			}
+			ResetChanged();
 		}
 		//____________________________________________________________________________
 		public class Converter : System.ComponentModel.TypeConverter
@@ -539,8 +540,7 @@ namespace Welririx.Core.Scheduling
 			
 			if ( oResult.IsSuccess )
 			{
-				LoadLocalString( "WindowTitle" );
-				oResult = OpenModalWindow( PageUrl, 450, 756, "Calendar Options" );
+				oResult = OpenModalWindow( PageUrl, 450, 756, LoadLocalString( "WindowTitle" ) );
 			}
 			
 			return oResult;
@@ -759,17 +759,22 @@ namespace Welririx.Core.Scheduling
 				{
 					oLeaveType.Code = sSickLeaveType;
 					oLoadResult = oLeaveType.Load();
-					// A leave code that loads successfully but finds no data is rejected. An empty
-					// field skips the check and leaves the stored type unchanged.
+					// A leave code that loads successfully but finds no data is rejected, and one
+					// whose load failed is not stored. An empty field skips the check and clears
+					// the stored type.
 					if ( oLoadResult.IsSuccess && oLoadResult.IsNoDataFound )
 					{
 						oLoadResult = OpenMessageBox( "Invalid Leave Type" );
 						bValid = false;
 					}
-					else
+					else if ( oLoadResult.IsSuccess )
 					{
 						m_oWeekSettings.SickLeaveType = sSickLeaveType;
 					}
+				}
+				else
+				{
+					m_oWeekSettings.SickLeaveType = sSickLeaveType;
 				}
 				// The vacation check runs only if the sick-leave load did not fail. A failed load
 				// is thrown below rather than shown to the user.
@@ -782,10 +787,14 @@ namespace Welririx.Core.Scheduling
 						oLoadResult = OpenMessageBox( "Invalid Leave Type" );
 						bValid = false;
 					}
-					else
+					else if ( oLoadResult.IsSuccess )
 					{
 						m_oWeekSettings.VacationLeaveType = sVacationLeaveType;
 					}
+				}
+				else if ( oLoadResult.IsSuccess )
+				{
+					m_oWeekSettings.VacationLeaveType = sVacationLeaveType;
 				}
 				
 				if ( oLoadResult.HasFailed )
